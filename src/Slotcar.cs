@@ -312,9 +312,8 @@ public class Slotcar : MonoBehaviour
 			return;
 		
 		Slotcar other_car = col.gameObject.GetComponent("Slotcar") as Slotcar;
-		// switchTime is floored at zero, so this is always true and any touch with another car
-		// crashes this one.
-		if (switchTime >= 0)
+		// Within switchDelay of its own lane change, a touch with another car crashes this one.
+		if (switchTime > 0)
 		{
 			Break();
 		}

@@ -114,6 +114,45 @@ public class GameTests
 		Assert.True(car.rigidbody.isKinematic);
 	}
 
+	static Slotcar[] TwoCars(Vector3 first, Vector3 second)
+	{
+		Engine.Clear();
+		Slotcar[] cars = { Example.Car(first), Example.Car(second) };
+		Example.Track();
+		Input.axes["Vertical"] = 1;
+		Engine.Frame();
+		return cars;
+	}
+
+	[Fact]
+	public void TouchingCarsCrashAfterALaneChangeElseTheFasterHitsOrPushes()
+	{
+		Slotcar[] cars = TwoCars(Example.start, Example.start + new Vector3(0, 0, Slotcar.trackWidth));
+		cars[1].carPosition = 1;
+		Input.held.Add("Fire1");
+		RunUntil(() => !cars[0].rigidbody.isKinematic);
+		Assert.Equal(13, Heading(cars[0]) - 1);
+		Assert.False(cars[1].rigidbody.isKinematic);
+
+		foreach (float fast in new[] { 6f, 4f })
+		{
+			cars = TwoCars(Example.start - new Vector3(8, 0, 0), Example.start);
+			cars[0].maximumSpeed = fast;
+			cars[1].maximumSpeed = 3;
+			RunUntil(() => cars[0].GetSpeed() == 3);
+			Assert.True(cars[0].rigidbody.isKinematic);
+			if (fast == 6)
+				Assert.Equal(3f, Field(cars[1], "boostAmount"));
+			else
+			{
+				Assert.Same(cars[0], Field(cars[1], "pushCar"));
+				Engine.Frame();
+				Assert.True((float)Field(cars[1], "boostAmount") > 0);
+				RunUntil(() => Field(cars[1], "pushCar") == null);
+			}
+		}
+	}
+
 	[Fact]
 	public void NoCrashBelowBreakForce()
 	{

@@ -1,6 +1,6 @@
 // A plain stand-in for the Unity engine, not the engine: only what the scripts in src/ call, and the host
 // (Engine) that holds a scene built in code and runs its frames. No rendering, no scene files; its physics
-// are falling bodies and trigger spheres.
+// are falling bodies and trigger spheres (Collider.radius).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -245,12 +245,14 @@ namespace UnityEngine
 		public static List<GameObject> objects = new List<GameObject>();
 		public static List<string> screen = new List<string>(), log = new List<string>();
 		static List<(IEnumerator routine, float due)> routines = new List<(IEnumerator, float)>();
+		static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
 		public static void Clear()
 		{
 			objects.Clear();
 			log.Clear();
 			routines.Clear();
+			touching.Clear();
 			Input.held.Clear();
 			Input.axes.Clear();
 			Time.time = 0;
@@ -306,6 +308,19 @@ namespace UnityEngine
 					body.transform.position = body.transform.position + body.velocity * Time.deltaTime;
 				}
 			}
+			List<Collider> colliders = objects.ConvertAll(gameObject => gameObject.Find<Collider>()).FindAll(collider => collider != null);
+			for (int first = 0; first < colliders.Count; first++)
+				for (int second = first + 1; second < colliders.Count; second++)
+				{
+					Collider a = colliders[first], b = colliders[second];
+					bool overlap = (a.isTrigger || b.isTrigger) && Vector3.Distance(a.transform.position, b.transform.position) < a.radius + b.radius;
+					string message = overlap ? (touching.Add((a, b)) ? "OnTriggerEnter" : "OnTriggerStay") : touching.Remove((a, b)) ? "OnTriggerExit" : null;
+					if (message != null)
+					{
+						Touch(a, message, b);
+						Touch(b, message, a);
+					}
+				}
 		}
 
 		static IEnumerable<MonoBehaviour> Enabled()
@@ -320,6 +335,14 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour behaviour in Enabled())
 				Call(behaviour, message);
+		}
+
+		/// <summary>Trigger messages go to the behaviours of the collider's object, the disabled ones too.</summary>
+		static void Touch(Collider collider, string message, Collider other)
+		{
+			foreach (Component component in collider.gameObject.components.ToArray())
+				if (component is MonoBehaviour behaviour)
+					Call(behaviour, message, other);
 		}
 
 		static void Call(MonoBehaviour behaviour, string message, params object[] arguments)
