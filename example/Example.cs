@@ -90,11 +90,10 @@ public static class Example
 			while (Console.KeyAvailable)
 			{
 				ConsoleKeyInfo key = Console.ReadKey(true);
-				float throttle = Input.GetAxis("Vertical");
 				if (key.Key == ConsoleKey.Q)
 					return;
 				else if (key.Key == ConsoleKey.UpArrow || key.Key == ConsoleKey.DownArrow)
-					Input.axes["Vertical"] = Mathf.Clamp(MathF.Round(throttle + (key.Key == ConsoleKey.UpArrow ? 0.1f : -0.1f), 1), -1, 1);
+					Input.axes["Vertical"] = Mathf.Clamp(MathF.Round(Input.GetAxis("Vertical") + (key.Key == ConsoleKey.UpArrow ? 0.1f : -0.1f), 1), -1, 1);
 				else if (key.Key == ConsoleKey.Spacebar && !Input.held.Remove("Fire1"))
 					Input.held.Add("Fire1");
 				else if (key.Key == ConsoleKey.Spacebar)

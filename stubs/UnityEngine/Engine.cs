@@ -299,9 +299,11 @@ namespace UnityEngine
 			foreach (GameObject gameObject in objects)
 			{
 				Rigidbody body = gameObject.Find<Rigidbody>();
-				if (body && body.isKinematic)
+				if (!body)
+					continue;
+				if (body.isKinematic)
 					body.velocity = new Vector3();
-				else if (body)
+				else
 				{
 					if (body.useGravity)
 						body.velocity.y -= 9.81f * Time.deltaTime;
