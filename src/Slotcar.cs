@@ -77,7 +77,6 @@ public class Slotcar : MonoBehaviour
 	{
 		// Every waypoint query below goes through TargetPositionForWaypoint, so lane offsets apply
 		// to steering, arrival checks and crash tests alike.
-		Slotcar currentClass = this as Slotcar;
 		// breakTime is not floored at zero; recovery only checks that it has dropped to zero or
 		// below.
 		breakTime = breakTime - Time.deltaTime;
@@ -85,7 +84,7 @@ public class Slotcar : MonoBehaviour
 		switchTime = Mathf.Max(0.0f, switchTime - Time.deltaTime);
 		// Computed before any lane switch this step, so a switch takes effect on rotation one step
 		// later.
-		Quaternion targetRotation = Quaternion.LookRotation(currentClass.TargetPositionForWaypoint(currentWaypoint) - tr.position);
+		Quaternion targetRotation = Quaternion.LookRotation(TargetPositionForWaypoint(currentWaypoint) - tr.position);
 		
 		if (Input.GetButton( "Fire1" ) && !bChangedLane)
 		{
@@ -118,13 +117,13 @@ public class Slotcar : MonoBehaviour
 			else if (!pushCar)
 				accel = Mathf.Max(0.0f, accel - Time.deltaTime);
 			
-			moveSpeed = currentClass.CalculateMoveSpeed();
-			realSpeed = currentClass.CalculateRealSpeed();
+			moveSpeed = CalculateMoveSpeed();
+			realSpeed = CalculateRealSpeed();
 			
 			tr.rotation = Quaternion.Lerp(tr.rotation, targetRotation, Time.deltaTime * rotationSpeed);
 			// The lerp factor scales with moveSpeed, which grows as the target gets closer, so the
 			// car does not slow to a crawl near each waypoint.
-			tr.position = Vector3.Lerp(tr.position, currentClass.TargetPositionForWaypoint(currentWaypoint), (moveSpeed * Time.deltaTime));
+			tr.position = Vector3.Lerp(tr.position, TargetPositionForWaypoint(currentWaypoint), (moveSpeed * Time.deltaTime));
 			
 		}
 		else if(breakTime <= 0)
@@ -143,7 +142,7 @@ public class Slotcar : MonoBehaviour
 				{
 					tr.LookAt(fixVector);
 					tr.Translate(Vector3.forward * fixSpeed * Time.deltaTime);
-					tr.LookAt(currentClass.TargetPositionForWaypoint(currentWaypoint));
+					tr.LookAt(TargetPositionForWaypoint(currentWaypoint));
 					// Reaching within 0.1 of fixVector ends the rise phase; the descent then runs
 					// until the car is at or below the previous waypoint's height.
 					if(Vector3.Distance(tr.position,fixVector) < 0.1f)
@@ -159,9 +158,9 @@ public class Slotcar : MonoBehaviour
 			else
 			{
 				tr.Translate(-Vector3.up * fixSpeed * Time.deltaTime);
-				if (tr.position.y <= (currentClass.TargetPositionForWaypoint(currentClass.PreviousWaypoint()).y))
+				if (tr.position.y <= (TargetPositionForWaypoint(PreviousWaypoint()).y))
 				{
-					tr.position = currentClass.TargetPositionForWaypoint(currentClass.PreviousWaypoint());
+					tr.position = TargetPositionForWaypoint(PreviousWaypoint());
 					isBroken = false;
 					isFixing = false;
 				}
@@ -173,27 +172,27 @@ public class Slotcar : MonoBehaviour
 		}
 		
 		// NextWaypoint also drives the lap counter, so advancing here is where laps get counted.
-		if (Vector3.Distance(tr.position, currentClass.TargetPositionForWaypoint(currentWaypoint)) < movePadding)
+		if (Vector3.Distance(tr.position, TargetPositionForWaypoint(currentWaypoint)) < movePadding)
 		{
-			currentWaypoint = currentClass.NextWaypoint();
+			currentWaypoint = NextWaypoint();
 			isBroken = false;
 		}
 		
 		
 		// Angle between the incoming and outgoing segments at the current waypoint, used to tell a
 		// sharp corner.
-		Quaternion nextStart = Quaternion.LookRotation(currentClass.TargetPositionForWaypoint(currentWaypoint) - currentClass.TargetPositionForWaypoint(currentClass.PreviousWaypoint()));
-		Quaternion endCurrent = Quaternion.LookRotation(currentClass.TargetPositionForWaypoint(currentClass.NextWaypoint()) - currentClass.TargetPositionForWaypoint(currentWaypoint));
+		Quaternion nextStart = Quaternion.LookRotation(TargetPositionForWaypoint(currentWaypoint) - TargetPositionForWaypoint(PreviousWaypoint()));
+		Quaternion endCurrent = Quaternion.LookRotation(TargetPositionForWaypoint(NextWaypoint()) - TargetPositionForWaypoint(currentWaypoint));
 		float difference = Quaternion.Angle(nextStart, endCurrent);
-		Quaternion nextRotation = Quaternion.LookRotation(currentClass.TargetPositionForWaypoint(currentClass.NextWaypoint()) - currentClass.TargetPositionForWaypoint(currentWaypoint));
+		Quaternion nextRotation = Quaternion.LookRotation(TargetPositionForWaypoint(NextWaypoint()) - TargetPositionForWaypoint(currentWaypoint));
 		
-		bool isDifferent = Vector3.Distance(tr.position, currentClass.TargetPositionForWaypoint(currentWaypoint)) < breakDistance;
+		bool isDifferent = Vector3.Distance(tr.position, TargetPositionForWaypoint(currentWaypoint)) < breakDistance;
 		bool realGreater = realSpeed > breakForce;
 		bool rotGreater = difference > breakRotation;
 		// A crash happens when the car faces almost backwards relative to the next segment, or
 		// when it is near a sharp corner above breakForce speed.
 		if (!isBroken && ((Quaternion.Angle(tr.rotation, nextRotation) > 175) || (rotGreater && realGreater && isDifferent)))
-			currentClass.Break();
+			Break();
 	}
 	
 	/// <summary>
@@ -202,13 +201,12 @@ public class Slotcar : MonoBehaviour
 	/// </summary>
 	public void Break()
 	{
-		Slotcar currentClass = this as Slotcar;
 		// Skips ahead one waypoint so recovery lands on the waypoint the car was heading for.
-		currentWaypoint = currentClass.NextWaypoint();
+		currentWaypoint = NextWaypoint();
 		isBroken = true;
 		isFixing = true;
 		breakTime = breakIncrement;
-		fixVector = currentClass.TargetPositionForWaypoint(currentClass.PreviousWaypoint());
+		fixVector = TargetPositionForWaypoint(PreviousWaypoint());
 		// Recovery first lifts the car fixRaiseHeight above that waypoint.
 		fixVector.y = fixVector.y + fixRaiseHeight;
 		collider.isTrigger = false;
@@ -235,13 +233,12 @@ public class Slotcar : MonoBehaviour
 	/// </summary>
 	public Vector3 TargetPositionForWaypoint(int index)
 	{
-		Slotcar currentClass = this as Slotcar;
 		if(carPosition == 0)
 		{
 			return waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position;
 		}
-		Vector3 norm = Vector3.Cross(waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position - waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, currentClass.NextWaypoint(index))].position,Vector3.up).normalized;
-		Vector3 midpi = (waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position + waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, currentClass.NextWaypoint(index))].position) * 0.5f;
+		Vector3 norm = Vector3.Cross(waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position - waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, NextWaypoint(index))].position,Vector3.up).normalized;
+		Vector3 midpi = (waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position + waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, NextWaypoint(index))].position) * 0.5f;
 		Vector3 offsetCross = midpi - norm * (trackWidth * carPosition);
 		// Removing the half-segment shift puts the offset point beside the waypoint rather than
 		// beside the segment midpoint.
@@ -374,9 +371,8 @@ public class Slotcar : MonoBehaviour
 	
 	public float CalculateMoveSpeed()
 	{
-		Slotcar currentClass = this as Slotcar;
 		// Same as real speed scaled by 4/distance; at distance zero this divides by zero.
-		return ((speed * (accel / maxAcceleration) + boostAmount * boostMultiplier) * (4/Vector3.Distance(tr.position,currentClass.TargetPositionForWaypoint(currentWaypoint))));
+		return ((speed * (accel / maxAcceleration) + boostAmount * boostMultiplier) * (4/Vector3.Distance(tr.position,TargetPositionForWaypoint(currentWaypoint))));
 	}
 	
 	public void AddSpeed(float newSpeed)
