@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Boo.Lang.Runtime;
 
 [Serializable]
 public class Slotcar : MonoBehaviour
@@ -235,15 +234,15 @@ public class Slotcar : MonoBehaviour
 	{
 		if(carPosition == 0)
 		{
-			return waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position;
+			return waypoints[index].position;
 		}
-		Vector3 norm = Vector3.Cross(waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position - waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, NextWaypoint(index))].position,Vector3.up).normalized;
-		Vector3 midpi = (waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position + waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, NextWaypoint(index))].position) * 0.5f;
+		Vector3 norm = Vector3.Cross(waypoints[index].position - waypoints[NextWaypoint(index)].position,Vector3.up).normalized;
+		Vector3 midpi = (waypoints[index].position + waypoints[NextWaypoint(index)].position) * 0.5f;
 		Vector3 offsetCross = midpi - norm * (trackWidth * carPosition);
 		// Removing the half-segment shift puts the offset point beside the waypoint rather than
 		// beside the segment midpoint.
-		offsetCross.x -= midpi.x - waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position.x;
-		offsetCross.z -= midpi.z - waypoints[RuntimeServices.NormalizeArrayIndex(waypoints, index)].position.z;
+		offsetCross.x -= midpi.x - waypoints[index].position.x;
+		offsetCross.z -= midpi.z - waypoints[index].position.z;
 		return (offsetCross);		
 	} 
 	

@@ -1,15 +1,6 @@
-// A plain stand-in for the Boo and UnityScript runtime helpers that the engine ships: the members that src/ calls.
+// A plain stand-in for the UnityScript runtime helper that the engine ships: the members that src/ calls.
 using System.Collections.Generic;
 using System.Linq;
-
-namespace Boo.Lang.Runtime
-{
-	public static class RuntimeServices
-	{
-		/// <summary>A negative index counts from the end.</summary>
-		public static int NormalizeArrayIndex(System.Array array, int index) => index < 0 ? index + array.Length : index;
-	}
-}
 
 namespace UnityScript.Lang
 {
