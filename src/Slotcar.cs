@@ -316,8 +316,7 @@ public class Slotcar : MonoBehaviour
 		else
 		{
 			float realSpeedDifference = CalculateRealSpeed() - other_car.CalculateRealSpeed();
-			bool greaterThan = realSpeedDifference < 0;
-			if (! greaterThan)
+			if (realSpeedDifference >= 0)
 			{
 				if (realSpeedDifference > pushThreshold)
 					other_car.GotHit(this);
@@ -381,9 +380,8 @@ public class Slotcar : MonoBehaviour
 	
 	public void SetSpeed(float newSpeed)
 	{
-		bool readSpeed = true;
 		// A disabled car is held at zero speed.
-		if(enabled == readSpeed)
+		if(enabled)
 			speed = Mathf.Clamp(newSpeed, minimumSpeed, maximumSpeed);
 		else
 			speed = 0;

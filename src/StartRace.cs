@@ -49,8 +49,7 @@ public class StartRace : MonoBehaviour
 		StartCoroutine(Countdown());
 	}
 	public void FixedUpdate() {
-		bool readSlot = true;
-		if(slotcar.enabled == readSlot) {
+		if(slotcar.enabled) {
 			currentLap = slotcar.GetLap();
 			// Once the lap count passes the total, the clocks stop updating and keep their final
 			// values.
