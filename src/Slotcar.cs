@@ -185,12 +185,12 @@ public class Slotcar : MonoBehaviour
 		float difference = Quaternion.Angle(nextStart, endCurrent);
 		Quaternion nextRotation = Quaternion.LookRotation(TargetPositionForWaypoint(NextWaypoint()) - TargetPositionForWaypoint(currentWaypoint));
 		
-		bool isDifferent = Vector3.Distance(tr.position, TargetPositionForWaypoint(currentWaypoint)) < breakDistance;
+		bool nearWaypoint = Vector3.Distance(tr.position, TargetPositionForWaypoint(currentWaypoint)) < breakDistance;
 		bool realGreater = realSpeed > breakForce;
 		bool rotGreater = difference > breakRotation;
 		// A crash happens when the car faces almost backwards relative to the next segment, or
 		// when it is near a sharp corner above breakForce speed.
-		if (!isBroken && ((Quaternion.Angle(tr.rotation, nextRotation) > 175) || (rotGreater && realGreater && isDifferent)))
+		if (!isBroken && ((Quaternion.Angle(tr.rotation, nextRotation) > 175) || (rotGreater && realGreater && nearWaypoint)))
 			Break();
 	}
 	
@@ -237,12 +237,12 @@ public class Slotcar : MonoBehaviour
 			return waypoints[index].position;
 		}
 		Vector3 norm = Vector3.Cross(waypoints[index].position - waypoints[NextWaypoint(index)].position,Vector3.up).normalized;
-		Vector3 midpi = (waypoints[index].position + waypoints[NextWaypoint(index)].position) * 0.5f;
-		Vector3 offsetCross = midpi - norm * (trackWidth * carPosition);
+		Vector3 midpoint = (waypoints[index].position + waypoints[NextWaypoint(index)].position) * 0.5f;
+		Vector3 offsetCross = midpoint - norm * (trackWidth * carPosition);
 		// Removing the half-segment shift puts the offset point beside the waypoint rather than
 		// beside the segment midpoint.
-		offsetCross.x -= midpi.x - waypoints[index].position.x;
-		offsetCross.z -= midpi.z - waypoints[index].position.z;
+		offsetCross.x -= midpoint.x - waypoints[index].position.x;
+		offsetCross.z -= midpoint.z - waypoints[index].position.z;
 		return (offsetCross);		
 	} 
 	
