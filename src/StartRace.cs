@@ -7,14 +7,14 @@ public class StartRace : MonoBehaviour
 {
 	private Slotcar slotcar;
 	/// <summary>
-	/// Last lap time in minutes, seconds and tenths; huns holds tenths, not hundredths.
+	/// Last lap time in minutes, seconds and tenths.
 	/// </summary>
-	private int mins = 0, secs = 0, huns = 0;
+	private int mins = 0, secs = 0, tenths = 0;
 	/// <summary>
 	/// Best lap starts at 100 in each field so the first finished lap always beats it.
 	/// </summary>
-	private int bmins = 100, bsecs = 100, bhuns = 100;
-	private int tmins = 0, tsecs = 0, thuns = 0;
+	private int bmins = 100, bsecs = 100, btenths = 100;
+	private int tmins = 0, tsecs = 0, ttenths = 0;
 	private float startTime, lapstartTime, playTime;
 	private float lapTime = 0, lastTime = 0;
 	private int currentLap, lastLap = 1;
@@ -58,8 +58,8 @@ public class StartRace : MonoBehaviour
 			
 			tmins = (int)(playTime/60);
 			tsecs = (int)(playTime%60);
-			// Tenths of a second, e.g. playTime 83.47 gives 8*... 834.7%10 = 4.
-			thuns = (int)(playTime*10%10);
+			// Tenths of a second, e.g. playTime 83.47 gives 834.7%10 = 4.
+			ttenths = (int)(playTime*10%10);
 			
 			if(currentLap != slotcar.GetNoOfLaps()+1)
 				lapTime = Time.time - lapstartTime;
@@ -68,14 +68,14 @@ public class StartRace : MonoBehaviour
 			// finished lap's time.
 			mins = (int)(lastTime/60);
 			secs = (int)(lastTime%60);
-			huns = (int)(lastTime*10%10);
+			tenths = (int)(lastTime*10%10);
 			
 			if(currentLap > lastLap) {
 				lapstartTime = Time.time;
-				if(mins < bmins || (mins == bmins && (secs < bsecs || (secs == bsecs && huns < bhuns)))) {
+				if(mins < bmins || (mins == bmins && (secs < bsecs || (secs == bsecs && tenths < btenths)))) {
 					bmins = mins;
 					bsecs = secs;
-					bhuns = huns;
+					btenths = tenths;
 				}
 			}
 			
@@ -106,12 +106,12 @@ public class StartRace : MonoBehaviour
 		GUI.Label(new Rect (Screen.width-120, 37, 135, 25), "Position: 1");
 		
 		GUI.Box(new Rect (Screen.width-125, 65, 135, 55), "");
-		GUI.Label(new Rect (Screen.width-120, 67, 135, 25), "Lap Time:   "+mins+"m "+secs+"."+huns+"s");
+		GUI.Label(new Rect (Screen.width-120, 67, 135, 25), "Lap Time:   "+mins+"m "+secs+"."+tenths+"s");
 		if(currentLap <= 1)
 			GUI.Label(new Rect (Screen.width-120, 82, 135, 25), "Best Time:  0m 0.0s");
 		else
-			GUI.Label(new Rect (Screen.width-120, 82, 135, 25), "Best Time:  "+bmins+"m "+bsecs+"."+bhuns+"s");
-		GUI.Label(new Rect (Screen.width-120, 97, 135, 25), "Total Time: "+tmins+"m "+tsecs+"."+thuns+"s");
+			GUI.Label(new Rect (Screen.width-120, 82, 135, 25), "Best Time:  "+bmins+"m "+bsecs+"."+btenths+"s");
+		GUI.Label(new Rect (Screen.width-120, 97, 135, 25), "Total Time: "+tmins+"m "+tsecs+"."+ttenths+"s");
 		
 		GUI.Box(new Rect (Screen.width-125, Screen.height-30, 135, 25), ""); //This is the speedometer
 		GUI.Label(new Rect (Screen.width-120, Screen.height-28, 135, 25), "Speed: "+(Mathf.Floor(slotcar.GetSpeed() * 100)/100 * 10));
@@ -124,13 +124,13 @@ public class StartRace : MonoBehaviour
 					currentLap = slotcar.GetLap();
 					mins = 0;
 					secs = 0;
-					huns = 0;
+					tenths = 0;
 					bmins = 100;
 					bsecs = 100;
-					bhuns = 100;
+					btenths = 100;
 					tmins = 0;
 					tsecs = 0;
-					thuns = 0;
+					ttenths = 0;
 					bRestartRace = true;
 					slotcar.transform.position = new Vector3(0.3423048f, 0.08f, 2.88189f * -1);
 				}
