@@ -334,7 +334,7 @@ public class Slotcar : MonoBehaviour
 		{
 			Debug.Log("YESSS");
 			boostAmount = Mathf.Min(maximumBoost, pushCar.GetSpeed() - speed) + 0.02f;
-			accel = 4.0f;
+			accel = maxAcceleration;
 			
 		}
 	}
