@@ -132,7 +132,7 @@ public class StartRace : MonoBehaviour
 					tsecs = 0;
 					ttenths = 0;
 					bRestartRace = true;
-					slotcar.transform.position = new Vector3(0.3423048f, 0.08f, 2.88189f * -1);
+					slotcar.transform.position = new Vector3(0.3423048f, 0.08f, -2.88189f);
 				}
 			
 		} else
